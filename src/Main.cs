@@ -36,7 +36,7 @@ namespace GrapeCity.Tools.RenreRel
             if (!string.IsNullOrEmpty(folder) && !string.IsNullOrEmpty(controlPanelFolder) && Directory.Exists(folder) && Directory.Exists(controlPanelFolder))
             {
                 var sevenZ = Path.Combine(folder, "C17z.exe");
-                var sevenZArchive = Directory.GetFiles(folder, "*.7z")?.FirstOrDefault();
+                var sevenZArchive = Directory.GetFiles(folder, "*.7z").FirstOrDefault();
                 Process p;
 
 
@@ -73,14 +73,14 @@ namespace GrapeCity.Tools.RenreRel
         static void CheckMutexAndReSpawn()
         {
             bool createdNew;
-            new System.Threading.Mutex(true, MutexName, out createdNew);
+            new Mutex(true, MutexName, out createdNew);
             if (!createdNew)
             {
                 // another instance of the application is running - restart it silently
                 Thread.Sleep(10000);
                 cnt++;
 
-                string arguments = string.Format("-f\"{0}\" -c\"{1}\" -n{2}", folder, controlPanelFolder, cnt.ToString());
+                string arguments = string.Format("-f\"{0}\" -c\"{1}\" -n{2}", folder, controlPanelFolder, cnt);
                 if (uninstall) arguments += " -u";
 
                 try
