@@ -87,10 +87,9 @@ namespace GrapeCity.Tools.RenreRel
                 {
                     string exePath = Assembly.GetExecutingAssembly().Location;
                     ProcessStartInfo startInfo = new ProcessStartInfo(exePath);
-                    startInfo.FileName = exePath;
                     startInfo.Arguments = arguments;
                     Process p = new Process() { StartInfo = startInfo };
-	                p.Start();
+                    p.Start();
                 }
                 catch
                 {
